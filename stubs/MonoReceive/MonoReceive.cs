@@ -1,3 +1,4 @@
+// Stand-in for Mono only (not part of GaltaTix): raises SerialPort.DataReceived, which Mono never raises.
 using System;
 using System.Collections.Generic;
 using System.IO.Ports;
