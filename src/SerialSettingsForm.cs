@@ -49,11 +49,11 @@ namespace GaltaTix
             _cboEncoding = AddRow("Encoding", 5, "GB2312", "UTF-8");
 
             ListPorts(settings.PortName);
-            Select(_cboBaud, settings.BaudRate.ToString());
-            Select(_cboDataBits, settings.DataBits.ToString());
-            Select(_cboStopBits, settings.StopBits);
-            Select(_cboParity, settings.Parity);
-            Select(_cboEncoding, settings.EncodingName);
+            SelectByText(_cboBaud, settings.BaudRate.ToString());
+            SelectByText(_cboDataBits, settings.DataBits.ToString());
+            SelectByText(_cboStopBits, settings.StopBits);
+            SelectByText(_cboParity, settings.Parity);
+            SelectByText(_cboEncoding, settings.EncodingName);
 
             var btnRefresh = new Button { Text = Localization.Get("Refresh"), Location = new Point(12, 222), Size = new Size(80, 26) };
             btnRefresh.Click += (s, e) => ListPorts(SelectedPort);
@@ -87,14 +87,14 @@ namespace GaltaTix
         {
             _cboPort.Items.Clear();
             _cboPort.Items.AddRange(SerialPort.GetPortNames());
-            Select(_cboPort, keep);
+            SelectByText(_cboPort, keep);
         }
 
         /// <summary>
         /// Selects the item whose text is value; a value that is not listed selects the first
         /// item, which for stop bits and parity is the same fallback MainForm.OpenPort uses.
         /// </summary>
-        private static void Select(ComboBox cbo, string value)
+        private static void SelectByText(ComboBox cbo, string value)
         {
             if (cbo.Items.Count == 0) return;
             int index = cbo.FindStringExact(value ?? "");

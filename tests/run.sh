@@ -13,10 +13,14 @@ gcc -shared -fPIC -o stubs/build/libptymodem.so stubs/ptymodem.c -ldl || { echo 
 
 work=$(mktemp -d)
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
-XDG_CONFIG_HOME="$work" LD_PRELOAD="$PWD/stubs/build/libptymodem.so" timeout 600 \
-  mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
-  tests/GaltaTix.Tests/bin/Debug/net48/GaltaTix.Tests.dll -parallel none -noshadow > "$work/out.log" 2>&1
-rc=$?
+# Now and then Mono cannot open the display at the first try; the run is then made once more.
+for try in 1 2; do
+  XDG_CONFIG_HOME="$work" LD_PRELOAD="$PWD/stubs/build/libptymodem.so" timeout 600 \
+    mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" \
+    tests/GaltaTix.Tests/bin/Debug/net48/GaltaTix.Tests.dll -parallel none -noshadow > "$work/out.log" 2>&1
+  rc=$?
+  grep -q "Could not open display" "$work/out.log" || break
+done
 cat "$work/out.log"
 set -- $(sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' "$work/out.log" | tail -n 1)
 rm -rf "$work"
