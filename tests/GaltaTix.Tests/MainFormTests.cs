@@ -10,6 +10,7 @@ namespace GaltaTix.Tests
         {
             SaveSettings(s => s.Language = "en");
             MainForm main = ShowMainForm();
+            Assert.Equal("GaltaTix v1.0.0", Get(() => main.Text));
             Assert.Equal("Open Port", Text(main, "btnOpenClose"));
             Assert.Equal("Taskmgr", Text(main, "lblTaskmgrTitle"));
 
@@ -19,6 +20,7 @@ namespace GaltaTix.Tests
             Assert.Equal("Timestamp", Text(printf, "_btnTsSettings"));
 
             Click(main, "miLangZh");
+            Assert.Equal("GaltaTix v1.0.0", Get(() => main.Text));
             Assert.Equal("打开串口", Text(main, "btnOpenClose"));
             Assert.Equal("任务管理器", Text(main, "lblTaskmgrTitle"));
             Assert.Equal("时间戳设置", Text(printf, "_btnTsSettings"));
