@@ -47,6 +47,7 @@ namespace GaltaTix
         private nint _hBtnSend = IntPtr.Zero;
         private nint _hBtnRecv = IntPtr.Zero;
         private nint _hChkHighlight = IntPtr.Zero;
+        private nint _hFont = IntPtr.Zero;
 
         [DllImport("user32.dll", SetLastError = true, CharSet = CharSet.Auto)]
         private static extern nint CreateWindowEx(
@@ -78,6 +79,9 @@ namespace GaltaTix
 
         [DllImport("gdi32.dll", CharSet = CharSet.Auto)]
         private static extern nint CreateFontIndirect(ref LOGFONT lplf);
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(nint hObject);
 
         [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Auto)]
         private struct LOGFONT
@@ -186,6 +190,7 @@ namespace GaltaTix
             // Controls are matched by caption text in both localised and English forms, since the
             // dialog follows the system UI language.
             HideControl("删除线");
+            HideControl("Strikeout");
             HideControl("Underline");
             HideControl("下划线");
 
@@ -224,6 +229,7 @@ namespace GaltaTix
             lf.lfPitchAndFamily = 0x0;
             lf.lfFaceName = "Segoe UI";
             nint hFont = CreateFontIndirect(ref lf);
+            _hFont = hFont;
             // If the font cannot be created, the stock GUI font is used.
             if (hFont == IntPtr.Zero)
                 hFont = GetStockObject(DEFAULT_GUI_FONT);
@@ -256,13 +262,21 @@ namespace GaltaTix
             try { SetWindowTheme(_hChkHighlight, "Explorer", null); } catch { }
         }
 
+        protected override bool RunDialog(IntPtr hWndOwner)
+        {
+            // The new controls' font lives as long as the dialog, so it is deleted once it closes.
+            try { return base.RunDialog(hWndOwner); }
+            finally { if (_hFont != IntPtr.Zero) { DeleteObject(_hFont); _hFont = IntPtr.Zero; } }
+        }
+
         private nint GetDlgItemByCaption(nint hDlg, string caption)
         {
             nint found = IntPtr.Zero;
-            // Returns the first child whose caption matches exactly, or zero if none does.
+            // Returns the first child whose caption starts with the given text, so "下划线(U)" matches
+            // "下划线", or zero if none does.
             EnumChildWindows(hDlg, (hChild, lp) =>
             {
-                if (GetTextOf(hChild) == caption)
+                if (GetTextOf(hChild).StartsWith(caption))
                 {
                     found = hChild;
                     return false;
@@ -291,7 +305,8 @@ namespace GaltaTix
             if (len == 0) return "";
             var sb = new System.Text.StringBuilder(len + 1);
             GetWindowText(hWnd, sb, sb.Capacity);
-            return sb.ToString();
+            // Mnemonic markers are dropped, so "Stri&keout" reads "Strikeout".
+            return sb.ToString().Replace("&", "");
         }
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]

@@ -322,6 +322,9 @@ namespace GaltaTix
                 return;
             }
 
+            // Delete with the caret in the history would edit it, so it is dropped there.
+            if (e.KeyCode == Keys.Delete && _box.SelectionStart < _editStart){ e.SuppressKeyPress = true; e.Handled = true; return; }
+
             // Ctrl+Z clears the current input line instead of undoing, because undo could alter
             // the protected history.
             if (e.Control && e.KeyCode == Keys.Z)
@@ -346,6 +349,10 @@ namespace GaltaTix
             // Newline characters are dropped here because Return is handled in KeyDown. This stops
             // a stray line break from entering the input.
             if (e.KeyChar == '\r' || e.KeyChar == '\n'){ e.Handled = true; return; }
+            // Only the input after _editStart is edited: Backspace at the prompt or in the history
+            // is dropped, and a character typed in the history goes to the end of the input.
+            if (e.KeyChar == '\b'){ e.Handled = _box.SelectionStart < _editStart || (_box.SelectionStart == _editStart && _box.SelectionLength == 0); return; }
+            if (!char.IsControl(e.KeyChar) && _box.SelectionStart < _editStart){ _box.SelectionStart = _box.TextLength; _box.SelectionLength = 0; }
         }
 
         private void Box_MouseUp(object sender, MouseEventArgs e)

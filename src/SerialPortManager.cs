@@ -15,8 +15,8 @@ namespace GaltaTix
 
         private SerialPort _port;
         /// <summary>
-        /// Accumulates bytes until a CR LF pair arrives; once full, further reads stop until a line
-        /// is taken out, so a 65536-byte run with no CR LF stalls reception.
+        /// Accumulates bytes until a CR LF pair arrives; once full with no CR LF, its bytes are
+        /// handed on as one line, so a 65536-byte run with no CR LF does not stall reception.
         /// </summary>
         private readonly byte[] _rxBuffer = new byte[65536];
         private int _rxLen = 0;
@@ -85,12 +85,10 @@ namespace GaltaTix
             {
                 try
                 {
-                    if (_port.IsOpen)
-                    {
-                        _port.DataReceived -= Port_DataReceived;
-                        _port.Close();
-                        _port.Dispose();
-                    }
+                    // A port that never opened or was closed by the driver is released too.
+                    _port.DataReceived -= Port_DataReceived;
+                    if (_port.IsOpen) _port.Close();
+                    _port.Dispose();
                 }
                 catch { }
                 _port = null;
@@ -170,8 +168,8 @@ namespace GaltaTix
                         int toRead = avail < capacity ? avail : capacity;
                         if (toRead > 0)
                         {
-                            _port.Read(_rxBuffer, _rxLen, toRead);
-                            _rxLen += toRead;
+                            // Read may return fewer bytes than asked for.
+                            _rxLen += _port.Read(_rxBuffer, _rxLen, toRead);
                             // 只有累积缓冲区从空开始本次读取，才更新时间戳
                             if (isFirstChunk)
                                 _packetStartTime = DateTime.Now;
@@ -204,6 +202,9 @@ namespace GaltaTix
             lock (_lock)
             {
                 int idx = IndexOfTail(_rxBuffer, _rxLen);
+                int tail = Tail.Length;
+                // A full buffer with no CR LF is taken out whole as one line, so reading goes on.
+                if (idx < 0 && _rxLen == _rxBuffer.Length) { idx = _rxLen; tail = 0; }
                 if (idx < 0) return null;
 
                 packetStartTime = _packetStartTime;
@@ -212,7 +213,7 @@ namespace GaltaTix
                 var pkt = new byte[idx];
                 Array.Copy(_rxBuffer, pkt, idx);
 
-                int consumed = idx + Tail.Length;
+                int consumed = idx + tail;
                 int remain = _rxLen - consumed;
                 if (remain > 0)
                 {

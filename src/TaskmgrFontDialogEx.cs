@@ -31,6 +31,7 @@ namespace GaltaTix
                 // Runs at WM_INITDIALOG, when the child controls exist but before the dialog is
                 // shown.
                 HideControl("删除线");
+                HideControl("Strikeout");
                 HideControl("Underline");
                 HideControl("下划线");
             }
@@ -55,7 +56,8 @@ namespace GaltaTix
             if (len == 0) return "";
             var sb = new System.Text.StringBuilder(len + 1);
             GetWindowText(hWnd, sb, sb.Capacity);
-            return sb.ToString();
+            // Mnemonic markers are dropped, so "Stri&keout" reads "Strikeout".
+            return sb.ToString().Replace("&", "");
         }
 
         [DllImport("user32.dll", CharSet = CharSet.Auto)]

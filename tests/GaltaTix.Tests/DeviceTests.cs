@@ -48,6 +48,16 @@ namespace GaltaTix.Tests
             Call(Field<CmdlinePanel>(_main, "cmdlinePanel"), "Box_KeyDown", box, new KeyEventArgs(key));
         }
 
+        /// <summary>A character key at the caret; the box takes it in where the panel lets it through.</summary>
+        private bool Press(char key)
+        {
+            var box = (RichTextBox)_cmdlineBox;
+            var e = new KeyPressEventArgs(key);
+            Call(Field<CmdlinePanel>(_main, "cmdlinePanel"), "Box_KeyPress", box, e);
+            if (!e.Handled) Run(() => box.SelectedText = key.ToString());
+            return e.Handled;
+        }
+
         [Fact]
         public void OpenStartsTaskmgrAndEveryKindOfLineReachesItsWindow()
         {
@@ -75,6 +85,12 @@ namespace GaltaTix.Tests
             Assert.EndsWith(">>> resume 9", Cmdline());
             Type("", Keys.Control | Keys.Z);
             Assert.EndsWith(">>> ", Cmdline());
+            Assert.True(Press('\b'), "Backspace at the prompt is dropped");
+            Run(() => ((RichTextBox)_cmdlineBox).Select(1, 0));
+            Assert.False(Press('q'));
+            Assert.StartsWith(">>> taskmgr\n", Cmdline());
+            Assert.EndsWith(">>> q", Cmdline());
+            Type("", Keys.Control | Keys.Z);
 
             Click(_main, "miSpeed100");
             WaitFor(() => Cmdline().EndsWith(">>> taskmgr /s=100\n<<< taskmgr on, every 100 ms\n>>> "), "the speed reply");

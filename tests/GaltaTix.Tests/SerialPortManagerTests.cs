@@ -53,6 +53,14 @@ namespace GaltaTix.Tests
         }
 
         [Fact]
+        public void AFullBufferWithNoCrLfGoesOutAsOneLineAndReceptionGoesOn()
+        {
+            _pty.Write(Encoding.ASCII.GetBytes(new string('x', 65536) + "after\r\n"));
+            Assert.Equal(new string('x', 65536), Next());
+            Assert.Equal("after", Next());
+        }
+
+        [Fact]
         public void DecodesGb2312AndUtf8()
         {
             _pty.Write(Encoding.GetEncoding("GB2312").GetBytes("计数=1\r\n"));
