@@ -221,12 +221,12 @@ namespace GaltaTix
             LOGFONT lf = new LOGFONT();
             // A negative height asks for a character height of 12 rather than a cell height.
             lf.lfHeight = -12;
-            lf.lfWeight = 400;
-            lf.lfCharSet = 1;
-            lf.lfOutPrecision = 0x7;
-            lf.lfClipPrecision = 0x0;
-            lf.lfQuality = 0x5;
-            lf.lfPitchAndFamily = 0x0;
+            lf.lfWeight = FW_REGULAR;
+            lf.lfCharSet = DEFAULT_CHARSET;
+            lf.lfOutPrecision = OUT_TT_ONLY_PRECIS;
+            lf.lfClipPrecision = CLIP_DEFAULT_PRECIS;
+            lf.lfQuality = CLEARTYPE_QUALITY;
+            lf.lfPitchAndFamily = DEFAULT_PITCH | FF_DONTCARE;
             lf.lfFaceName = "Segoe UI";
             nint hFont = CreateFontIndirect(ref lf);
             _hFont = hFont;
@@ -250,10 +250,10 @@ namespace GaltaTix
 
             if (hFont != IntPtr.Zero)
             {
-                // 0x0030 is WM_SETFONT. An lParam of 1 makes the control redraw.
-                SendMessage(_hBtnSend, 0x0030, hFont, (nint)1);
-                SendMessage(_hBtnRecv, 0x0030, hFont, (nint)1);
-                SendMessage(_hChkHighlight, 0x0030, hFont, (nint)1);
+                // An lParam of 1 makes the control redraw.
+                SendMessage(_hBtnSend, WM_SETFONT, hFont, (nint)1);
+                SendMessage(_hBtnRecv, WM_SETFONT, hFont, (nint)1);
+                SendMessage(_hChkHighlight, WM_SETFONT, hFont, (nint)1);
             }
             // 241 is BM_SETCHECK. It sets the initial check state from HighlightCmdWord.
             SendMessage(_hChkHighlight, 241, (nint)(HighlightCmdWord ? 1 : 0), IntPtr.Zero);
