@@ -158,7 +158,7 @@ namespace GaltaTix
                     finally { cd.Dispose(); }
                     // Returning nonzero marks the message as handled, so the base dialog does not
                     // process the custom IDs.
-                    return (IntPtr)1;
+                    return 1;
                 }
                 else if (id == BtnRecvId)
                 {
@@ -171,7 +171,7 @@ namespace GaltaTix
                             NormalColor = cd.Color;
                     }
                     finally { cd.Dispose(); }
-                    return (IntPtr)1;
+                    return 1;
                 }
                 else if (id == ChkHighlightId)
                 {
@@ -179,7 +179,7 @@ namespace GaltaTix
                     // rather than flipped here.
                     int check = (int)SendMessage(_hChkHighlight, BM_GETCHECK, IntPtr.Zero, IntPtr.Zero);
                     HighlightCmdWord = (check == BST_CHECKED);
-                    return (IntPtr)1;
+                    return 1;
                 }
             }
             return base.HookProc(hWnd, msg, wparam, lparam);
@@ -239,24 +239,24 @@ namespace GaltaTix
             // 274 and 306.
             int topChk = topBtn + btnH + gap;
             int topBtn2 = topChk + btnH + gap;
-            _hBtnRecv  = CreateWindowEx(0, "Button", "普通字颜色", WS_CHILD | WS_VISIBLE | WS_TABSTOP | BS_PUSHBUTTON, left, topBtn, btnW, btnH, _hDlg, (nint)BtnRecvId, IntPtr.Zero, IntPtr.Zero);
-            _hBtnSend  = CreateWindowEx(0, "Button", "命令字颜色", WS_CHILD | WS_VISIBLE | WS_TABSTOP | BS_PUSHBUTTON, left, topChk, btnW, btnH, _hDlg, (nint)BtnSendId, IntPtr.Zero, IntPtr.Zero);
+            _hBtnRecv  = CreateWindowEx(0, "Button", "普通字颜色", WS_CHILD | WS_VISIBLE | WS_TABSTOP | BS_PUSHBUTTON, left, topBtn, btnW, btnH, _hDlg, BtnRecvId, IntPtr.Zero, IntPtr.Zero);
+            _hBtnSend  = CreateWindowEx(0, "Button", "命令字颜色", WS_CHILD | WS_VISIBLE | WS_TABSTOP | BS_PUSHBUTTON, left, topChk, btnW, btnH, _hDlg, BtnSendId, IntPtr.Zero, IntPtr.Zero);
 
             int chkW = 85;
             // Right-aligns the checkbox under the buttons. Example: left 23 gives 23 + 144 − 85 =
             // 82.
             int chkLeft = left + btnW - chkW;
-            _hChkHighlight = CreateWindowEx(0, "Button", "命令字高亮", WS_CHILD | WS_VISIBLE | WS_TABSTOP | BS_AUTOCHECKBOX, chkLeft, topBtn2, chkW, btnH, _hDlg, (nint)ChkHighlightId, IntPtr.Zero, IntPtr.Zero);
+            _hChkHighlight = CreateWindowEx(0, "Button", "命令字高亮", WS_CHILD | WS_VISIBLE | WS_TABSTOP | BS_AUTOCHECKBOX, chkLeft, topBtn2, chkW, btnH, _hDlg, ChkHighlightId, IntPtr.Zero, IntPtr.Zero);
 
             if (hFont != IntPtr.Zero)
             {
                 // An lParam of 1 makes the control redraw.
-                SendMessage(_hBtnSend, WM_SETFONT, hFont, (nint)1);
-                SendMessage(_hBtnRecv, WM_SETFONT, hFont, (nint)1);
-                SendMessage(_hChkHighlight, WM_SETFONT, hFont, (nint)1);
+                SendMessage(_hBtnSend, WM_SETFONT, hFont, 1);
+                SendMessage(_hBtnRecv, WM_SETFONT, hFont, 1);
+                SendMessage(_hChkHighlight, WM_SETFONT, hFont, 1);
             }
             // 241 is BM_SETCHECK. It sets the initial check state from HighlightCmdWord.
-            SendMessage(_hChkHighlight, 241, (nint)(HighlightCmdWord ? 1 : 0), IntPtr.Zero);
+            SendMessage(_hChkHighlight, 241, HighlightCmdWord ? 1 : 0, IntPtr.Zero);
             try { SetWindowTheme(_hBtnSend, "Explorer", null); } catch { }
             try { SetWindowTheme(_hBtnRecv, "Explorer", null); } catch { }
             try { SetWindowTheme(_hChkHighlight, "Explorer", null); } catch { }

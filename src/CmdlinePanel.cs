@@ -407,7 +407,7 @@ namespace GaltaTix
                 _sendMenu.RenderMode = ToolStripRenderMode.System;
                 // The first item's label is the last sent text. It is refreshed each time the menu
                 // is shown.
-                var self = (ToolStripItem)_sendMenu.Items.Add("");
+                var self = _sendMenu.Items.Add("");
                 self.Tag = MenuCommands[0];
                 self.Click += SendMenuItem_Click;
                 _sendMenu.Items.Add(new ToolStripSeparator());
@@ -415,9 +415,8 @@ namespace GaltaTix
                 // refresh loop below counts mi and skips separators.
                 for (int i = 1; i < MenuKeys.Length; i++)
                 {
-                    string cmd = MenuCommands[i];
-                    var item = (ToolStripItem)_sendMenu.Items.Add("");
-                    item.Tag = cmd;
+                    var item = _sendMenu.Items.Add("");
+                    item.Tag = MenuCommands[i];
                     item.Click += SendMenuItem_Click;
                 }
             }

@@ -342,8 +342,7 @@ namespace GaltaTix
                     if (_printfForm.Owner != null) _printfForm.Owner = null;
                     Activate();
                     SetPrintfBelowMainForm();
-                    MethodInvoker refuseMax = null;
-                    refuseMax = delegate
+                    MethodInvoker refuseMax = delegate
                     {
                         if (_printfForm != null && !_printfForm.IsDisposed && !IsDisposed
                             && _printfForm.WindowState == FormWindowState.Maximized)
@@ -642,11 +641,10 @@ namespace GaltaTix
             {
                 _serial.EncodingName = _settings.EncodingName;
                 UpdateOpenCloseButton();
-                bool autoTaskmgr = !reopen;
                 // The port opens in the Armed phase with a short timer. Whichever comes first, a
                 // packet or the timer, decides how resync proceeds.
                 _resyncPhase = ResyncPhase.Armed;
-                _resyncAutoTaskmgr = autoTaskmgr;
+                _resyncAutoTaskmgr = !reopen;
                 _resyncTimer.Stop();
                 _resyncTimer.Interval = ResyncTimeoutMs;
                 _resyncTimer.Start();

@@ -33,8 +33,7 @@ namespace GaltaTix
             _initPrefix = prefix ?? "";
             _initSuffix = suffix ?? "";
 
-            var font = new Font("Segoe UI", 9f);
-            this.Font = font;
+            this.Font = new Font("Segoe UI", 9f);
             this.Text = Localization.Get("TsDialogTitle");
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MinimizeBox = false;
