@@ -151,7 +151,7 @@ namespace GaltaTix
             this.btnPrintf.Location = new Point(500, 0);
             this.btnPrintf.Anchor = AnchorStyles.Top | AnchorStyles.Right;
             this.btnPrintf.TextAlign = ContentAlignment.MiddleCenter;
-            this.btnPrintf.Click += new System.EventHandler(this.miPrintf_Click);
+            this.btnPrintf.Click += new System.EventHandler(this.btnPrintf_Click);
 
             this.btnTaskmgrFont.Text = "字体";
             this.btnTaskmgrFont.Font = new Font("Segoe UI", 8F, FontStyle.Regular);

@@ -299,7 +299,7 @@ namespace GaltaTix
             SetWindowPos(_printfForm.Handle, Handle, 0, 0, 0, 0, SWP_NOMOVE | SWP_NOSIZE | SWP_NOACTIVATE);
         }
 
-        private void miPrintf_Click(object sender, EventArgs e)
+        private void btnPrintf_Click(object sender, EventArgs e)
         {
             if (_printfForm == null || _printfForm.IsDisposed)
             {
